@@ -39,7 +39,7 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime
         }
         public static string GetCNFromLDAPPath(string LDAPPath)
         {
-            Regex regex = new Regex(@"(.*)CN=.*?,(.*)");
+            Regex regex = new Regex(@"(.*?)CN=.*?,(.*)");
             Match match = regex.Match(LDAPPath);
             if (match.Success)
                 return match.Groups[1].Value + match.Groups[2].Value;
