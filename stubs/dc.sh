@@ -12,8 +12,7 @@ settings() {
     echo "export AD_PASSWORD='$PASSWORD'"
 }
 ready() { ldapsearch -x -H ldap://127.0.0.1 -D Administrator@test.local -w "$PASSWORD" -b DC=test,DC=local -s base >/dev/null 2>&1; }
-running() { [ -f "$DIR/run/samba.pid" ] && [ "$(ps -o stat= -p "$(cat "$DIR/run/samba.pid")" 2>/dev/null | cut -c1)" != Z ] \
-    && [ -n "$(ps -o stat= -p "$(cat "$DIR/run/samba.pid")" 2>/dev/null)" ]; }
+running() { [ -f "$DIR/run/samba.pid" ] && ps -o stat= -p "$(cat "$DIR/run/samba.pid")" | grep -qv Z; }
 start() {
     if running && ready; then return; fi
     if [ ! -f "$DIR/private/sam.ldb" ]; then
