@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using AutoMate.Plugins.ActiveDirectory.Actions;
 using AutoMate.Plugins.ActiveDirectory.Binders.ActiveDirectory;
+using AutoMate.Plugins.ActiveDirectory.Constructs;
 using AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory;
 using Xunit;
 
@@ -64,9 +66,9 @@ namespace AutoMate.Plugins.ActiveDirectory.Tests
         public void GetGroupMembers_GivesTheMembersNamesAndPaths()
         {
             var user = NewUser(Ou, "Dana");
-            Client(Ou).CreateGroup(new Constructs.CreateGroupConstruct { Name = "Ops" + Id, Type = GroupType.Security, Scope = GroupScope.Global });
+            Client(Ou).CreateGroup(new CreateGroupConstruct { Name = "Ops" + Id, Type = GroupType.Security, Scope = GroupScope.Global });
             var group = Under(Ou, "CN=Ops" + Id);
-            Client(group).ModifyGroup(GroupAction.AddUsers, null, new System.Collections.Generic.List<string> { user }, null);
+            Client(group).ModifyGroup(GroupAction.AddUsers, null, new List<string> { user }, null);
 
             var row = Assert.Single(Run<GetGroupMembersRuntime>(new GetGroupMemberBinder { RLDAPPath = group, RDataset = "members" })
                 .Datasets["members"].Rows.Cast<DataRow>());
@@ -83,7 +85,7 @@ namespace AutoMate.Plugins.ActiveDirectory.Tests
             }).Variables["path"];
             Assert.Equal(Dn(contact), Dn((string)path));
 
-            bool? Exists(ObjectType type) => ((ObjectExistRuntime)Run<ObjectExistRuntime>(new ObjectExistBinder { RLDAPPath = Ou, RName = "Supplier", ObjectType = type })).Result;
+            bool? Exists(ObjectType type) => Run<ObjectExistRuntime>(new ObjectExistBinder { RLDAPPath = Ou, RName = "Supplier", ObjectType = type }).Result;
             Assert.True(Exists(ObjectType.Contact));
             Assert.False(Exists(ObjectType.Group));
         }
