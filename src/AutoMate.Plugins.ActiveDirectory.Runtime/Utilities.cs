@@ -48,8 +48,7 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime
         }
         public static string GetADUserParent(string templatePath)
         {
-            string path = Utilities.GetCNFromLDAPPath(templatePath);
-            return path;
+            return GetCNFromLDAPPath(templatePath);
         }
         public static List<GroupPrincipal> GetSecurityPermissions(string templatePath)
         {
@@ -64,11 +63,9 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime
             {
                 templateName = match.Groups[1].Value;
             }
-            foreach (UserPrincipal user in principalSearcher.FindAll())
+            foreach (UserPrincipal up in principalSearcher.FindAll())
             {
-                UserPrincipal up = user;
-                object de = up.GetUnderlyingObject();
-                string adUserPath = (string)de.GetType().GetProperty("Path").GetValue(de, null);
+                string adUserPath = ((DirectoryEntry)up.GetUnderlyingObject()).Path;
                 string adUserName = string.Empty;
                 Match adUserMatch = regex.Match(adUserPath);
                 if (match.Success)

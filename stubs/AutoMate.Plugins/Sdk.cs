@@ -37,8 +37,6 @@ namespace AutoMate.Plugins.Runtime
 
     public class AmRuntime { }
 
-    public class AmlParam { }
-
     public class ActivityRuntimeAttribute : Attribute
     {
         public Type Executes { get; set; }
@@ -46,7 +44,6 @@ namespace AutoMate.Plugins.Runtime
 
     public class ExecuteArgs
     {
-        public AmlParam Parameters { get; set; } = new AmlParam();
         public object Binder { get; set; }
     }
 

@@ -14,7 +14,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AmlParam p = args.Parameters; // just for easier access
             CreateGroupBinder binder = (CreateGroupBinder)args.Binder;
             // Expand AutoMate strings, from user-specified to real-expanded value
             CreateGroupConstruct groupConstruct = new CreateGroupConstruct();

@@ -15,7 +15,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AmlParam p = args.Parameters; // just for easier access
             CreateObjectBinder binder = (CreateObjectBinder)args.Binder;
             // Expand AutoMate strings, from user-specified to real-expanded value
             string ldapUrl = binder.RLDAPPath;

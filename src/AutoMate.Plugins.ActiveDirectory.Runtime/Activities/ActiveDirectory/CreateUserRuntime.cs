@@ -18,7 +18,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            AmlParam p = args.Parameters; // just for easier access
             CreateUserBinder binder = (CreateUserBinder)args.Binder;
             // Expand AutoMate strings, from user-specified to real-expanded value
             string ldapUrl = binder.RLDAPPath;
@@ -71,11 +70,9 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
                     {
                         foreach (var secPermItem in secPerm)
                         {
-                            // fetch the group
-                            GroupPrincipal group = secPermItem;
                             // add the user to the group
 
-                            group.Members.Add(principalContext, IdentityType.SamAccountName,
+                            secPermItem.Members.Add(principalContext, IdentityType.SamAccountName,
                                 SamAccountName);
                             secPermItem.Save();
                         }
@@ -112,11 +109,9 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
             {
                 templateName = match.Groups[1].Value;
             }
-            foreach (UserPrincipal user in principalSearcher.FindAll())
+            foreach (UserPrincipal up in principalSearcher.FindAll())
             {
-                UserPrincipal up = user;
-                object de = up.GetUnderlyingObject();
-                string adUserPath = (string)de.GetType().GetProperty("Path").GetValue(de, null);
+                string adUserPath = ((DirectoryEntry)up.GetUnderlyingObject()).Path;
                 string adUserName = string.Empty;
                 Match adUserMatch = regex.Match(adUserPath);
                 if (match.Success)
@@ -141,7 +136,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
         public Dictionary<string, string> GetProperties(string templatePath)
         {
             Dictionary<string, string> listPermissions = new Dictionary<string, string>();
-            List<GroupPrincipal> listGroupPermissions = new List<GroupPrincipal>();
             Regex regex = new Regex(@"\/([^\/]+$)");
             string templateName = string.Empty;
             Match match = regex.Match(templatePath);
@@ -152,11 +146,9 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
             {
                 templateName = match.Groups[1].Value;
             }
-            foreach (UserPrincipal user in principalSearcher.FindAll())
+            foreach (UserPrincipal up in principalSearcher.FindAll())
             {
-                UserPrincipal up = user;
-                object de = up.GetUnderlyingObject();
-                string adUserPath = (string)de.GetType().GetProperty("Path").GetValue(de, null);
+                string adUserPath = ((DirectoryEntry)up.GetUnderlyingObject()).Path;
                 string adUserName = string.Empty;
                 Match adUserMatch = regex.Match(adUserPath);
                 if (match.Success)
@@ -196,7 +188,7 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
         private static void SetProperty(DirectoryEntry dEntry, string propertyName, string propertyValue)
         {
 
-            if (!String.IsNullOrEmpty(propertyValue) && !String.IsNullOrEmpty(propertyValue))
+            if (!String.IsNullOrEmpty(propertyValue))
             {
                 if (dEntry.Properties.Contains(propertyName))
                 {

@@ -15,7 +15,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
 	{
         protected override bool Evaluate(EvaluateArgs args)
         {
-            AmlParam p = args.Parameters; // just for easier access
             ObjectExistBinder binder = (ObjectExistBinder)args.Binder;
             // Expand AutoMate strings, from user-specified to real-expanded value
             string ldapUrl = binder.RLDAPPath;

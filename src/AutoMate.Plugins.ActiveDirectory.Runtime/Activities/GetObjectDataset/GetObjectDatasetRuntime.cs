@@ -20,7 +20,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var param = args.Parameters;
             var binder = (GetObjectDatasetBinder)args.Binder;
 
             var ldapPath = binder.RLDAPPath;

@@ -19,7 +19,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var param = args.Parameters;
             var binder = (GetObjectPathBinder)args.Binder;
 
             var ldapPath = binder.RLDAPPath;

@@ -18,7 +18,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var param = args.Parameters;
             var binder = (GetObjectPropertyBinder)args.Binder;
 
             var ldapPath = binder.RLDAPPath;

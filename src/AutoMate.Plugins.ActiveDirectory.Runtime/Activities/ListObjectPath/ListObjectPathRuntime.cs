@@ -21,7 +21,6 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var param = args.Parameters;
             var binder = (ListObjectPathBinder)args.Binder;
             
             var queryMode = binder.QueryMode;
