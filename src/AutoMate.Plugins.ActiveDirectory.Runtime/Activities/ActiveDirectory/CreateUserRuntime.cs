@@ -135,7 +135,7 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
         }
         public Dictionary<string, string> GetProperties(string templatePath)
         {
-            Dictionary<string, string> listPermissions = new Dictionary<string, string>();
+            Dictionary<string, string> listProperties = new Dictionary<string, string>();
             Regex regex = new Regex(@"\/([^\/]+$)");
             string templateName = string.Empty;
             Match match = regex.Match(templatePath);
@@ -168,22 +168,22 @@ namespace AutoMate.Plugins.ActiveDirectory.Runtime.Activities.ActiveDirectory
                             {
                                 var info = (byte[])UserEntry.Properties[property].Value;
                                 var hex = BitConverter.ToString(info);
-                                listPermissions.Add(property, hex);
+                                listProperties.Add(property, hex);
                             }
                             else
                             {
-                                listPermissions.Add(property, UserEntry.Properties[property].Value.ToString());
+                                listProperties.Add(property, UserEntry.Properties[property].Value.ToString());
                             }
                         }
                         else
                         {
-                            listPermissions.Add(property, "NULL");
+                            listProperties.Add(property, "NULL");
                         }
                     }
                 }
             }
             principalSearcher.Dispose();
-            return listPermissions;
+            return listProperties;
         }
         private static void SetProperty(DirectoryEntry dEntry, string propertyName, string propertyValue)
         {
